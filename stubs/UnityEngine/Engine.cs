@@ -84,8 +84,8 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (var o in Objects.ToArray()) Object.Destroy(o);
+            // frameCount goes on, so a key pressed in an old world is never down in a new one.
             Time.time = 0f;
-            Time.frameCount = 0;
         }
 
         // Calls a message method, private or not, declared on the class or a base class.
