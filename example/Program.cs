@@ -76,5 +76,5 @@ public static class Host
         Print($"You stand at x {p.x:0.0}, z {p.z:0.0} ({Time.time:0.0} s)");
     }
 
-    static void Print(string text) => System.Console.WriteLine(FormattableString.Invariant($"{text}"));
+    static void Print(FormattableString text) => System.Console.WriteLine(FormattableString.Invariant(text));
 }

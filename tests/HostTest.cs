@@ -25,16 +25,34 @@ namespace Tests
         protected static List<string> Shown => MessageHud.instance.m_shown;
         protected static Uter Porter => Uter.All.Single();
 
-        protected static void Start(string config = "")
+        /// <summary>Returns what loading printed.</summary>
+        protected static string Start(string config = "")
         {
             Directory.CreateDirectory(Paths.ConfigPath);
             File.WriteAllText(ConfigFile, config);
-            Host.Start();
+            return Printed(Host.Start);
         }
 
         protected static void Type(params string[] lines)
         {
             foreach (var line in lines) Host.Do(line);
+        }
+
+        /// <summary>What the host prints meanwhile: chat, HUD and log lines.</summary>
+        protected static string Printed(Action act)
+        {
+            var stdout = System.Console.Out;
+            var printed = new StringWriter();
+            System.Console.SetOut(printed);
+            try
+            {
+                act();
+            }
+            finally
+            {
+                System.Console.SetOut(stdout);
+            }
+            return printed.ToString();
         }
 
         /// <summary>Whether he said one of these lines, as spoken by a porter of that name.</summary>

@@ -10,8 +10,7 @@ namespace Tests
         [Fact]
         public void LoadingRegistersAFriendlyDvergerPorterAndPatchesChat()
         {
-            Start();
-
+            Assert.Contains("Uter the Porter 1.0.0 loaded", Start());
             Assert.Equal(1.3f, Plugin.SpeedBoost.Value);
             var prefab = PrefabManager.Instance.GetPrefab(Plugin.PrefabName);
             Assert.True(prefab);

@@ -1,4 +1,3 @@
-using System.Linq;
 using Jotunn.Managers;
 using UnityEngine;
 using UterPorter;
@@ -18,14 +17,10 @@ namespace Tests
             Start("[Hotkeys]\n" + hotkey);
             Type("/bed 300 0", "/grave 0 200");
             Chat.instance.m_hasFocus = typing;
-            var stdout = System.Console.Out;
-            var log = new System.IO.StringWriter();
-            System.Console.SetOut(log);
-            Type("/key H", "/wait 3");
-            System.Console.SetOut(stdout);
+            string printed = Printed(() => Type("/key H", "/wait 3"));
 
             if (route == null) Assert.Empty(Uter.All);
-            else Assert.Contains(route, log.ToString());
+            else Assert.Contains(route, printed);
         }
 
         [Fact]

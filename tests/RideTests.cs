@@ -1,5 +1,4 @@
 using System.Collections;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using UterPorter;
@@ -35,13 +34,7 @@ namespace Tests
         {
             Start();
             Type(setup);
-            var stdout = System.Console.Out;
-            var sent = new StringWriter();
-            System.Console.SetOut(sent);
-            Type(line, "/wait 1");
-            System.Console.SetOut(stdout);
-
-            Assert.Contains("[chat] Viking: " + line, sent.ToString());
+            Assert.Contains("[chat] Viking: " + line, Printed(() => Type(line, "/wait 1")));
             if (answer == null) Assert.Empty(Shown);
             else Assert.Contains(answer, Shown);
             Assert.False(Me.IsAttached());
