@@ -27,9 +27,10 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class BepInDependency : Attribute
     {
-        public string DependencyGUID { get; }
-
-        public BepInDependency(string DependencyGUID) => this.DependencyGUID = DependencyGUID;
+        // The loader here loads one assembly, with Jotunn's replacement already in place.
+        public BepInDependency(string DependencyGUID)
+        {
+        }
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's player loop, time, input and physics queries.
-// Engine and the Press methods are the host's part: what the engine itself would do.
+// Engine, Time.frameCount, LateUpdate and the Press methods are the host's part: what the engine
+// itself would do.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // Stand-in for the game's characters and their AI. A character walks or runs on the ground where
-// its AI heads it; m_walkSpeed, m_health, Damage and m_playerID are the host's part.
+// its AI heads it; m_walkSpeed, m_health, Damage, HitData.m_damage and m_playerID are the host's part.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;

@@ -1,5 +1,5 @@
-// Stand-in for the game's network layer, with one peer that owns every ZDO. ZNetScene and
-// ZDOMan.CreateNewZDO are the host's part: the vanilla prefabs and the objects of the world.
+// Stand-in for the game's network layer, with one peer that owns every ZDO. ZNet.m_worldUID,
+// ZNetScene and ZDOMan.CreateNewZDO are the host's part: the world, its vanilla prefabs and objects.
 using System.Collections.Generic;
 using UnityEngine;
 
