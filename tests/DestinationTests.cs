@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using UterPorter;
 using Xunit;
@@ -32,7 +33,7 @@ namespace Tests
             Assert.Equal(World.Ground(300f, 0f), home);
 
             ZNet.instance.m_worldUID = 1L;
-            foreach (var key in new System.Collections.Generic.List<string>(Me.m_customData.Keys)) Me.m_customData[key] = "0|-150";
+            foreach (var key in Me.m_customData.Keys.ToList()) Me.m_customData[key] = "0|-150";
             Home.TryGet(Me, out home);
             Assert.Equal(World.Ground(300f, 0f), home);
         }
