@@ -177,8 +177,8 @@ namespace UterPorter
             // Put him on the ground, a step or two behind you.
             if (Heightmap.GetHeight(spot, out float ground))
                 spot.y = Mathf.Max(ground, player.transform.position.y - 1f) + 0.2f;
-            var o = Object.Instantiate(prefab, spot, Quaternion.LookRotation(player.transform.forward));
-            var uter = o.GetComponent<Uter>();
+            var porter = Object.Instantiate(prefab, spot, Quaternion.LookRotation(player.transform.forward));
+            var uter = porter.GetComponent<Uter>();
             if (uter) uter.SetRider(player);
         }
 

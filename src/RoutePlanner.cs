@@ -30,7 +30,7 @@ namespace UterPorter
         /// <summary>
         /// Clamped to the grid, though with Margin on every side both endpoints always land inside.
         /// </summary>
-        private static Vector2Int Cells(Vector3 p, ref Bounds b) =>
+        private static Vector2Int CellOf(Vector3 p, ref Bounds b) =>
             new Vector2Int(
                 Mathf.Clamp(Mathf.RoundToInt((p.x - b.minX) / Cell), 0, b.w - 1),
                 Mathf.Clamp(Mathf.RoundToInt((p.z - b.minZ) / Cell), 0, b.h - 1));
@@ -136,19 +136,19 @@ namespace UterPorter
             b.h = Mathf.CeilToInt((Mathf.Abs(from.z - to.z) + Margin * 2) / Cell) + 1;
             b.heights = new Dictionary<int, float>();
 
-            Vector2Int start = Cells(from, ref b);
-            Vector2Int goal = Cells(to, ref b);
+            Vector2Int start = CellOf(from, ref b);
+            Vector2Int goal = CellOf(to, ref b);
 
             var cameFrom = new Dictionary<int, int>();
             var dist = new Dictionary<int, float>();
-            int StartIdx() => start.y * b.w + start.x;
-            dist[StartIdx()] = 0f;
+            int startIdx = start.y * b.w + start.x;
+            dist[startIdx] = 0f;
 
             // A* on (distance so far + straight line to go).
             var open = new MinHeap();
             // Straight-line metres. This never overestimates, because every step costs at least
             // its own length.
-            open.Push(StartIdx(), Vector2Int.Distance(start, goal) * Cell);
+            open.Push(startIdx, Vector2Int.Distance(start, goal) * Cell);
 
             var closed = new HashSet<int>();
             int expansions = 0;
@@ -215,7 +215,7 @@ namespace UterPorter
                 var idx = new List<int>();
                 // Walks back to the start, which is not included. If the start is already next to
                 // the goal, the list stays empty.
-                for (int i = found; i != StartIdx() && cameFrom.ContainsKey(i); i = cameFrom[i])
+                for (int i = found; i != startIdx && cameFrom.ContainsKey(i); i = cameFrom[i])
                     idx.Add(i);
                 idx.Reverse();
 

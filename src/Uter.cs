@@ -84,9 +84,9 @@ namespace UterPorter
             // rider has nothing to do and removes itself.
             if (!_nview || !_nview.IsValid() || !_nview.IsOwner()) return;
 
-            var go = Pending;
+            var to = Pending;
             Pending = null;
-            if (go.HasValue) StartCoroutine(BeginSoon(go.Value));
+            if (to.HasValue) StartCoroutine(BeginSoon(to.Value));
             else if (RiderId == 0) Vanish();
         }
 
@@ -201,8 +201,7 @@ namespace UterPorter
             Grumble(Lines.PickUp);
 
             var route = new RoutePlanner.Result();
-            var planning = RoutePlanner.Plan(transform.position, dest, route);
-            yield return planning;
+            yield return RoutePlanner.Plan(transform.position, dest, route);
             Plugin.Log.LogInfo($"Route to {where}: {(route.Found ? $"{route.Path.Count} waypoints" : "none found")}");
 
             int next = 0;
