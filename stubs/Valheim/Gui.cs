@@ -1,6 +1,6 @@
 // Stand-in for the game's chat, HUD, menus, input and player profile. What a player would see is
-// printed a line each. Talker, m_hasFocus, the menus' Open, ZInput.Press and
-// SetCustomSpawnPoint are the host's part.
+// printed a line each. No menu is ever open. Talker, m_hasFocus,
+// ZInput.Press and SetCustomSpawnPoint are the host's part.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
@@ -43,38 +43,32 @@ public class MessageHud : MonoBehaviour
 
 public static class Console
 {
-    public static bool Open;
-    public static bool IsVisible() => Open;
+    public static bool IsVisible() => false;
 }
 
 public static class InventoryGui
 {
-    public static bool Open;
-    public static bool IsVisible() => Open;
+    public static bool IsVisible() => false;
 }
 
 public static class Menu
 {
-    public static bool Open;
-    public static bool IsVisible() => Open;
+    public static bool IsVisible() => false;
 }
 
 public static class TextInput
 {
-    public static bool Open;
-    public static bool IsVisible() => Open;
+    public static bool IsVisible() => false;
 }
 
 public static class Minimap
 {
-    public static bool Open;
-    public static bool IsOpen() => Open;
+    public static bool IsOpen() => false;
 }
 
 public static class StoreGui
 {
-    public static bool Open;
-    public static bool IsVisible() => Open;
+    public static bool IsVisible() => false;
 }
 
 public static class ZInput
